@@ -41,7 +41,7 @@ namespace CheckmeLongtimeDataViewer
 
         static void AddUninstallEntry(string uninstallKey, string dataDir)
         {
-            string installFolder = Path.Combine(Root, "install", uninstallKey.Length.ToString());
+            string installFolder = Path.Combine(Root, uninstallKey);
             WriteConfig(installFolder, dataDir);
             using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(uninstallKey + "\\{Checkme}"))
             {
