@@ -129,7 +129,7 @@ namespace CheckmeLongtimeDataViewer
         /// </summary>
         private static string retriveFromRegistory (string registorylocation)
         {
-            Microsoft.Win32.RegistryKey unistall = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registorylocation, false);
+            using Microsoft.Win32.RegistryKey unistall = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registorylocation, false);
 
             if (unistall == null)
             {
@@ -140,7 +140,7 @@ namespace CheckmeLongtimeDataViewer
 
             foreach (string name in subkeys)
             {
-                Microsoft.Win32.RegistryKey subkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registorylocation + "\\" + name, false);
+                using Microsoft.Win32.RegistryKey subkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(registorylocation + "\\" + name, false);
 
                 if (subkey != null)
                 {
